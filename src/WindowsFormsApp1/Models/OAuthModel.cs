@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace Ixletra.Models
+{
+    public class OAuthModel
+    {
+    }
+}
