@@ -120,4 +120,8 @@ namespace Ixletra
         public static string uUid = string.Empty;
         public static string enableRefund = string.Empty;
     }
+    public static class bpar
+    {
+        public static string szPosOperationId = "";
+    }
 }
