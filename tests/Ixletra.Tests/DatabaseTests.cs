@@ -1,0 +1,118 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace Ixletra.Tests
+{
+    // Runs against the SQL Server stand-in (stubs/SqlServer), started by tests/run.
+    public class DatabaseTests
+    {
+        const char STX = (char)2, ETX = (char)3, FS = (char)28;
+        readonly string sDesk = new Random().Next(100000, 999999).ToString();
+
+        public DatabaseTests()
+        {
+            Execute("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES " +
+                    "('" + sDesk + "', '00002001', '000201', 10.00, 0.00), ('" + sDesk + "', '00002002', '000202', 20.00, 2.50)");
+            Execute("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('00002001', 'C9'), ('00002002', 'C9')");
+        }
+
+        static int Execute(string sql)
+        {
+            SqlHelper sqlHelper = new SqlHelper();
+            sqlHelper.OpenConnection();
+            int iRet = sqlHelper.ExecuteNonQuery(sql, CommandType.Text);
+            sqlHelper.CloseConnection();
+            return iRet;
+        }
+
+        void FillBill(string sRacun, string sIznos)
+        {
+            tprn.szText0 = "ZBLGR";
+            tprn.szText2 = sDesk + "|" + sRacun + "|NP1|" + sIznos + "|U1|C9";
+            Assert.True(uttp.FillRegParams("", out string sPor), sPor);
+        }
+
+        static string ZabaAnswer(string sAmount, string sRef)
+        {
+            return (char)6 + "" + STX + string.Join(FS.ToString(), "4111********1111", "VISA", "12/28", "01", sAmount,
+                sRef, "DUCAN", "202612101930", "A1B2C3", "10", "TID00001", "MID000000001", "ODOBRENO") + ETX;
+        }
+
+        void PayByCard(string sRacun, string sIznos, string sCents, string sRef)
+        {
+            FillBill(sRacun, sIznos);
+            Assert.True(uttp.GetRequestRacun(out _, out string sMsg), sMsg);
+            uttp.ParsePosAnswer(ZabaAnswer(sCents, sRef));
+            Assert.True(uttp.XDbUpdtCtrl(cecr.szBlag, cecr.szRacun, XAns.szNumDatVrij, out sMsg));
+            XAns.szUlaz = cecr.szUlaz;
+            XAns.szBlagajna = cecr.szBlag;
+            XAns.szRacun = cecr.szRacun;
+            Assert.True(uttp.XDbCreateSaldoXAns(0, out sMsg));
+        }
+
+        [Fact]
+        public void Bill_payment_stores_the_sequence_then_the_control_and_a_saldo_row()
+        {
+            tprn.szText0 = "ZBLGR";
+            uttp.SetSeqNumbAddOne(40, false, out _);
+            FillBill("00002001", "10.00");
+            Assert.True(uttp.GetRequestRacun(out string sRequest, out string sMsg), sMsg);
+            Assert.Equal(STX + "1" + FS + "1000" + new string(FS, 4) + "42" + FS + ETX, sRequest.Substring(0, sRequest.Length - 1));
+            Assert.True(uttp.XDbGetCtrl(sDesk, "00002001", out string sCtrl, out _));
+            Assert.Equal("0042", sCtrl);
+
+            PayByCard("00002001", "10.00", "1000", "000777");
+            Assert.True(uttp.XDbGetCtrl(sDesk, "00002001", out sCtrl, out _));
+            Assert.Equal("000777202612101930", sCtrl);
+
+            uttp.ZeroXAns();
+            Assert.True(uttp.XDbGetSaldoXAns(sDesk, sCtrl, out sMsg), sMsg);
+            Assert.Equal(10.00m, XAns.dIznos1);
+            Assert.Equal("00002001", XAns.szRacun);
+            Assert.Equal("U1", XAns.szUlaz);
+            Assert.Equal("TID00001", XAns.szTID);
+            Assert.Equal("A1B2C3", XAns.szBrOdobr);
+            Assert.Equal("4111********1111", XAns.szCardNumb);
+            Assert.Equal(0, XAns.bPotpis);
+
+            SqlHelper sqlHelper = new SqlHelper();
+            sqlHelper.OpenConnection();
+            DataTable dataTable = sqlHelper.ExecuteDataTable("SELECT datum_dokumenta, duguje FROM saldo WHERE porezni_broj = '" + sDesk + "'", CommandType.Text);
+            sqlHelper.CloseConnection();
+            Assert.Single(dataTable.Rows);
+            Assert.StartsWith("2026-12-10", dataTable.Rows[0]["datum_dokumenta"].ToString());
+            Assert.False(uttp.XDbGetSaldoXAns(sDesk, "000000000000000000", out sMsg));
+        }
+
+        [Fact]
+        public void Storno_is_refused_unless_it_is_the_last_card_bill_with_a_positive_amount()
+        {
+            FillBill("00002001", "10.00");
+            Assert.False(uttp.GetRequestStorno(out _, out string sMsg));
+            Assert.StartsWith("Podaci za storno nisu potpuni", sMsg);
+
+            PayByCard("00002001", "10.00", "1000", "000778");
+            PayByCard("00002002", "20.00", "2000", "000779");
+
+            FillBill("00002002", "-20.00");
+            Assert.False(uttp.GetRequestStorno(out _, out sMsg));
+            Assert.StartsWith("Negativni iznos", sMsg);
+
+            FillBill("00002001", "10.00");
+            Assert.False(uttp.GetRequestStorno(out _, out sMsg));
+            Assert.StartsWith("Stornirati možemo samo zadnji", sMsg);
+
+            FillBill("00002002", "20.00");
+            Assert.True(uttp.GetRequestStorno(out string sRequest, out sMsg), sMsg);
+            Assert.StartsWith(STX + "6" + FS + "2000" + new string(FS, 4), sRequest);
+        }
+
+        [Fact]
+        public void Tip_of_a_bill_is_read()
+        {
+            Assert.Equal("2.50", uttp.XDbGetNapojnica(sDesk, "00002002"));
+            Assert.Equal("0.00", uttp.XDbGetNapojnica(sDesk, "00002001"));
+        }
+    }
+}
