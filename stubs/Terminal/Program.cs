@@ -13,7 +13,7 @@ bool decline = args.Contains("--decline");
 int pause = 800;
 Stream input = Console.OpenStandardInput(), output = Console.OpenStandardOutput();
 decimal sales = 0, refunds = 0;
-int salesCount = 0, refundsCount = 0, approvals = 0;
+int salesCount = 0, refundsCount = 0, approvals = 0, pending = -1;
 
 while (true)
 {
@@ -135,16 +135,19 @@ void Send(string body)
 
 void ReadAck()
 {
+    // A program that ends on the answer sends no ACK: a new request may come instead.
     int b = input.ReadByte();
-    Log(b == ACK ? "ACK" : "no ACK: " + b);
+    if (b == STX) pending = STX;
+    Log(b == ACK ? "ACK" : "no ACK");
 }
 
 byte[] ReadFrame()
 {
     var frame = new List<byte>();
-    int b;
-    while ((b = input.ReadByte()) != STX)
-        if (b < 0) return null;
+    int b = pending;
+    pending = -1;
+    while (b != STX)
+        if ((b = input.ReadByte()) < 0) return null;
     frame.Add(STX);
     while ((b = input.ReadByte()) != ETX)
     {

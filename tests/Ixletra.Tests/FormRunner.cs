@@ -1,0 +1,129 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Ixletra.Tests
+{
+    // Starts Ixletra's own Main on a thread of its own and works its form by control names.
+    class FormRunner
+    {
+        public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+        public Form Form;
+        Thread thread;
+
+        static string FindRoot(string dir)
+        {
+            while (!File.Exists(Path.Combine(dir, "db", "schema.sql")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        public static FormRunner Main(params string[] args)
+        {
+            File.Delete("C:\\1XSERVIS\\" + args[0] + ".POS");
+            Stubs.SerialEvents.Start();
+            FormRunner runner = new FormRunner();
+            runner.thread = new Thread(() => typeof(PosZABA).Assembly.EntryPoint.Invoke(null, new object[] { args })) { IsBackground = true };
+            runner.thread.Start();
+            Wait(() => Application.OpenForms.Count > 0, 20);
+            runner.Form = Application.OpenForms[0];
+            return runner;
+        }
+
+        static void Wait(Func<bool> condition, int seconds)
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        public T Read<T>(Func<Form, T> read)
+        {
+            return (T)Form.Invoke(new Func<T>(() => read(Form)));
+        }
+
+        public string Text(string name)
+        {
+            return Read(f => f.Controls.Find(name, true)[0].Text);
+        }
+
+        public bool Visible(string name)
+        {
+            return Read(f => f.Controls.Find(name, true)[0].Visible);
+        }
+
+        public void WaitFor(string button, int seconds = 20)
+        {
+            Wait(() => Visible(button), seconds);
+        }
+
+        public string Click(string button)
+        {
+            Form.BeginInvoke(new Action(() => ((Button)Form.Controls.Find(button, true)[0]).PerformClick()));
+            Assert.True(thread.Join(10000), "form did not close");
+            return File.ReadAllText("C:\\1XSERVIS\\" + tprn.szText0 + ".POS").Trim();
+        }
+
+        public static void SetRegistry(params string[] namesAndValues)
+        {
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ELNOTRA_DG\xprog\ECRPOS Control"))
+            {
+                for (int i = 0; i < namesAndValues.Length; i += 2)
+                    rk.SetValue(namesAndValues[i], namesAndValues[i + 1]);
+            }
+        }
+
+        public static DataTable Query(string sql)
+        {
+            SqlHelper sqlHelper = new SqlHelper();
+            sqlHelper.OpenConnection();
+            DataTable dataTable = sqlHelper.ExecuteDataTable(sql, CommandType.Text);
+            sqlHelper.CloseConnection();
+            return dataTable;
+        }
+
+        public static string NewBills(params string[] totals)
+        {
+            string sDesk = new Random().Next(100000, 999999).ToString();
+            for (int i = 0; i < totals.Length; i++)
+            {
+                string sRacun = "0000" + (5001 + i);
+                Query("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES ('" + sDesk + "', '" + sRacun + "', '000" + (501 + i) + "', " + totals[i] + ", 0)");
+                Query("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('" + sRacun + "', 'P" + sDesk + "')");
+            }
+            return sDesk;
+        }
+    }
+
+    // A card terminal stand-in joined to a pseudo-terminal by socat.
+    class TerminalStandIn : IDisposable
+    {
+        readonly Process socat;
+        public readonly string Tty;
+
+        public TerminalStandIn(string protocol, bool decline = false)
+        {
+            Tty = "/tmp/ixletra-test-" + protocol + (decline ? "-decline" : "");
+            string terminal = Path.Combine(FormRunner.Root, "stubs/Terminal/bin/Debug/net10.0/Terminal.dll");
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " EXEC:\"dotnet " + terminal + " " + protocol + (decline ? " --decline" : "") + "\"") { UseShellExecute = false });
+            for (int i = 0; i < 100 && !File.Exists(Tty); i++)
+                Thread.Sleep(50);
+            FormRunner.SetRegistry("sziPort_I", Tty, "szParam_I", "9600,N,8,1", "szTerminalID", "18", "szSourceID", "19", "szPrintFlag", "1", "szCashierID", "00");
+        }
+
+        public void Dispose()
+        {
+            socat.Kill();
+            socat.WaitForExit();
+        }
+    }
+}
