@@ -12,6 +12,7 @@ namespace Ixletra.Tests
 
         public DatabaseTests()
         {
+            FormRunner.KeepClientConfiguration();
             Execute("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES " +
                     "('" + sDesk + "', '00002001', '000201', 10.00, 0.00), ('" + sDesk + "', '00002002', '000202', 20.00, 2.50)");
             Execute("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('00002001', 'C9'), ('00002002', 'C9')");

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Configuration;
+using System.Reflection;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -10,12 +13,35 @@ using Xunit;
 
 namespace Ixletra.Tests
 {
-    // Starts Ixletra's own Main on a thread of its own and works its form by control names.
+    // Starts Ixletra's own Main and works its form by control names. Every Main runs on one thread,
+    // as in the program, since Mono posts the forms' async continuations to the first UI thread.
     class FormRunner
     {
         public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+        static readonly BlockingCollection<Tuple<string[], ManualResetEvent>> mains = new BlockingCollection<Tuple<string[], ManualResetEvent>>();
+        // Mono's System.Web, once it encodes a URL in a non-default AppDomain such as the test host's,
+        // puts its web configuration in place of the client one that holds Ixletra's connection string.
+        static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+        static readonly object clientConfiguration = configSystem.GetValue(null);
         public Form Form;
-        Thread thread;
+        ManualResetEvent ended = new ManualResetEvent(false);
+
+        static FormRunner()
+        {
+            new Thread(() =>
+            {
+                foreach (Tuple<string[], ManualResetEvent> main in mains.GetConsumingEnumerable())
+                {
+                    typeof(PosZABA).Assembly.EntryPoint.Invoke(null, new object[] { main.Item1 });
+                    main.Item2.Set();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public static void KeepClientConfiguration()
+        {
+            configSystem.SetValue(null, clientConfiguration);
+        }
 
         static string FindRoot(string dir)
         {
@@ -28,12 +54,18 @@ namespace Ixletra.Tests
         {
             File.Delete("C:\\1XSERVIS\\" + args[0] + ".POS");
             Stubs.SerialEvents.Start();
+            Form[] before = Application.OpenForms.Cast<Form>().ToArray();
             FormRunner runner = new FormRunner();
-            runner.thread = new Thread(() => typeof(PosZABA).Assembly.EntryPoint.Invoke(null, new object[] { args })) { IsBackground = true };
-            runner.thread.Start();
-            Wait(() => Application.OpenForms.Count > 0, 20);
-            runner.Form = Application.OpenForms[0];
+            mains.Add(Tuple.Create(args, runner.ended));
+            runner.Form = WaitForm(f => !before.Contains(f));
             return runner;
+        }
+
+        public static Form WaitForm(Func<Form, bool> which)
+        {
+            Form form = null;
+            Wait(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(which)) != null, 20);
+            return form;
         }
 
         static void Wait(Func<bool> condition, int seconds)
@@ -66,11 +98,31 @@ namespace Ixletra.Tests
             Wait(() => Visible(button), seconds);
         }
 
-        public string Click(string button)
+        public void Set(string name, string text)
+        {
+            Read(f => f.Controls.Find(name, true)[0].Text = text);
+        }
+
+        public void Press(string button)
         {
             Form.BeginInvoke(new Action(() => ((Button)Form.Controls.Find(button, true)[0]).PerformClick()));
-            Assert.True(thread.Join(10000), "form did not close");
+        }
+
+        public void WaitUntil(Func<Form, bool> condition, int seconds = 20)
+        {
+            Wait(() => Read(condition), seconds);
+        }
+
+        public string Result(int seconds = 10)
+        {
+            Assert.True(ended.WaitOne(seconds * 1000), "form did not close");
             return File.ReadAllText("C:\\1XSERVIS\\" + tprn.szText0 + ".POS").Trim();
+        }
+
+        public string Click(string button)
+        {
+            Press(button);
+            return Result();
         }
 
         public static void SetRegistry(params string[] namesAndValues)

@@ -9,6 +9,11 @@ namespace Ixletra.Tests
     // Each terminal form as Main starts it, against the card terminal and SQL Server stand-ins.
     public class SerialTerminalTests
     {
+        public SerialTerminalTests()
+        {
+            FormRunner.KeepClientConfiguration();
+        }
+
         static string Bill(string sDesk, string sRacun, string sIznos)
         {
             return sDesk + "|" + sRacun + "|NP1|" + sIznos + "|U1|P" + sDesk;

@@ -1566,6 +1566,8 @@ namespace Ixletra
                 Teya.interval = (string)rk.GetValue("szTeyaInterval", "2");
                 Teya.szPrintFlag = (string)rk.GetValue("szPrintFlag", "0");
                 Teya.enableRefund = (string)rk.GetValue("szTeyaEnableRefund", "0");
+                Teya.apiUrl = (string)rk.GetValue("szTeyaApiUrl", "https://api.teya.com");
+                Teya.idUrl = (string)rk.GetValue("szTeyaIdUrl", "https://id.teya.com");
 
                 rk.Close();
 			}

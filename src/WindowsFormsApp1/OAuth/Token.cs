@@ -15,7 +15,7 @@ namespace Ixletra.OAuth
         {
             var httpClient = new HttpClient();
             var oauthValues = new OAuthValues();
-            oauthValues.url = "https://id.teya.com/oauth/v2/device";
+            oauthValues.url = Teya.idUrl + "/oauth/v2/device";
 
             var httpContent = new Dictionary<string, string>
             {
@@ -48,7 +48,7 @@ namespace Ixletra.OAuth
             var httpClient = new HttpClient();           
             var oauthValues = new OAuthValues
             {
-                url = "https://id.teya.com/oauth/v2/oauth-token",
+                url = Teya.idUrl + "/oauth/v2/oauth-token",
                 grant_type = "urn:ietf:params:oauth:grant-type:device_code"
             };
 
@@ -98,7 +98,7 @@ namespace Ixletra.OAuth
             OAuthValues oauthValues = new OAuthValues();
 
             var base64ClientIdSecret = Convert.ToBase64String(Encoding.UTF8.GetBytes(client_id + ":" + client_secret));
-            oauthValues.url = "https://id.teya.com/oauth/v2/oauth-token";
+            oauthValues.url = Teya.idUrl + "/oauth/v2/oauth-token";
             oauthValues.grant_type = grant_type;
 
             var httpContent = new Dictionary<string, string>

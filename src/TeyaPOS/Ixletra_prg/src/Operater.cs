@@ -119,6 +119,8 @@ namespace Ixletra
         public static string instanceId = string.Empty;
         public static string uUid = string.Empty;
         public static string enableRefund = string.Empty;
+        public static string apiUrl = string.Empty;
+        public static string idUrl = string.Empty;
     }
     public static class bpar
     {
