@@ -14,7 +14,7 @@ string baseUrl = $"http://127.0.0.1:{port}";
 JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
 const int tokenLifetime = 3600, pollsInProgress = 2;
 // A blank 1x1 PNG stands in for the QR code.
-const string blankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==";
+const string blankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC";
 
 var devices = new ConcurrentDictionary<string, Device>();
 var tokens = new ConcurrentDictionary<string, Token>();
@@ -59,6 +59,8 @@ app.MapPost("/oauth/v2/device", async (HttpRequest request) =>
 
 app.MapGet("/device", (string user_code) =>
 {
+    if (string.IsNullOrEmpty(user_code))
+        return Results.Content("<form>User code: <input name=\"user_code\"> <button>Verify</button></form>", "text/html");
     Device device = devices.Values.FirstOrDefault(d => d.UserCode == user_code);
     if (device == null) return Results.NotFound("Unknown user code");
     device.Verified = true;
