@@ -13,18 +13,9 @@ namespace Ixletra.Tests
         public DatabaseTests()
         {
             FormRunner.KeepClientConfiguration();
-            Execute("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES " +
+            FormRunner.Query("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES " +
                     "('" + sDesk + "', '00002001', '000201', 10.00, 0.00), ('" + sDesk + "', '00002002', '000202', 20.00, 2.50)");
-            Execute("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('00002001', 'C9'), ('00002002', 'C9')");
-        }
-
-        static int Execute(string sql)
-        {
-            SqlHelper sqlHelper = new SqlHelper();
-            sqlHelper.OpenConnection();
-            int iRet = sqlHelper.ExecuteNonQuery(sql, CommandType.Text);
-            sqlHelper.CloseConnection();
-            return iRet;
+            FormRunner.Query("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('00002001', 'C9'), ('00002002', 'C9')");
         }
 
         void FillBill(string sRacun, string sIznos)
@@ -77,10 +68,7 @@ namespace Ixletra.Tests
             Assert.Equal("4111********1111", XAns.szCardNumb);
             Assert.Equal(0, XAns.bPotpis);
 
-            SqlHelper sqlHelper = new SqlHelper();
-            sqlHelper.OpenConnection();
-            DataTable dataTable = sqlHelper.ExecuteDataTable("SELECT datum_dokumenta, duguje FROM saldo WHERE porezni_broj = '" + sDesk + "'", CommandType.Text);
-            sqlHelper.CloseConnection();
+            DataTable dataTable = FormRunner.Query("SELECT datum_dokumenta, duguje FROM saldo WHERE porezni_broj = '" + sDesk + "'");
             Assert.Single(dataTable.Rows);
             Assert.StartsWith("2026-12-10", dataTable.Rows[0]["datum_dokumenta"].ToString());
             Assert.False(uttp.XDbGetSaldoXAns(sDesk, "000000000000000000", out sMsg));
