@@ -46,7 +46,6 @@ void Serve(TcpClient client)
         {
             while (ReadMessage(stream, out byte type, out byte[] data))
             {
-                if (Environment.GetEnvironmentVariable("SQL_TRACE") != null) Console.WriteLine($"packet 0x{type:X2} {data.Length} bytes: {BitConverter.ToString(data.Take(64).ToArray())}");
                 var tokens = new MemoryStream();
                 if (type == 0x12) tokens.Write(PreLogin());
                 else if (type == 0x10) Login(tokens);

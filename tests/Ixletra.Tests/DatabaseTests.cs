@@ -8,20 +8,19 @@ namespace Ixletra.Tests
     public class DatabaseTests
     {
         const char STX = (char)2, ETX = (char)3, FS = (char)28;
-        readonly string sDesk = new Random().Next(100000, 999999).ToString();
+        readonly string sDesk;
 
         public DatabaseTests()
         {
             FormRunner.KeepClientConfiguration();
-            FormRunner.Query("INSERT INTO glava_dnevnih_racuna (sifra_blagajne, arhivski_racun, dnevni_racun, total, dbl_d) VALUES " +
-                    "('" + sDesk + "', '00002001', '000201', 10.00, 0.00), ('" + sDesk + "', '00002002', '000202', 20.00, 2.50)");
-            FormRunner.Query("INSERT INTO dnevni_racuni (broj_racuna, sifra_cjenika) VALUES ('00002001', 'C9'), ('00002002', 'C9')");
+            sDesk = FormRunner.NewBills("10.00", "20.00");
+            FormRunner.Query("UPDATE glava_dnevnih_racuna SET dbl_d = 2.50 WHERE sifra_blagajne = '" + sDesk + "' AND arhivski_racun = '00005002'");
         }
 
         void FillBill(string sRacun, string sIznos)
         {
             tprn.szText0 = "ZBLGR";
-            tprn.szText2 = sDesk + "|" + sRacun + "|NP1|" + sIznos + "|U1|C9";
+            tprn.szText2 = FormRunner.Bill(sDesk, sRacun, sIznos);
             Assert.True(uttp.FillRegParams("", out string sPor), sPor);
         }
 
@@ -48,20 +47,20 @@ namespace Ixletra.Tests
         {
             tprn.szText0 = "ZBLGR";
             uttp.SetSeqNumbAddOne(40, false, out _);
-            FillBill("00002001", "10.00");
+            FillBill("00005001", "10.00");
             Assert.True(uttp.GetRequestRacun(out string sRequest, out string sMsg), sMsg);
             Assert.Equal(STX + "1" + FS + "1000" + new string(FS, 4) + "42" + FS + ETX, sRequest.Substring(0, sRequest.Length - 1));
-            Assert.True(uttp.XDbGetCtrl(sDesk, "00002001", out string sCtrl, out _));
+            Assert.True(uttp.XDbGetCtrl(sDesk, "00005001", out string sCtrl, out _));
             Assert.Equal("0042", sCtrl);
 
-            PayByCard("00002001", "10.00", "1000", "000777");
-            Assert.True(uttp.XDbGetCtrl(sDesk, "00002001", out sCtrl, out _));
+            PayByCard("00005001", "10.00", "1000", "000777");
+            Assert.True(uttp.XDbGetCtrl(sDesk, "00005001", out sCtrl, out _));
             Assert.Equal("000777202612101930", sCtrl);
 
             uttp.ZeroXAns();
             Assert.True(uttp.XDbGetSaldoXAns(sDesk, sCtrl, out sMsg), sMsg);
             Assert.Equal(10.00m, XAns.dIznos1);
-            Assert.Equal("00002001", XAns.szRacun);
+            Assert.Equal("00005001", XAns.szRacun);
             Assert.Equal("U1", XAns.szUlaz);
             Assert.Equal("TID00001", XAns.szTID);
             Assert.Equal("A1B2C3", XAns.szBrOdobr);
@@ -77,22 +76,22 @@ namespace Ixletra.Tests
         [Fact]
         public void Storno_is_refused_unless_it_is_the_last_card_bill_with_a_positive_amount()
         {
-            FillBill("00002001", "10.00");
+            FillBill("00005001", "10.00");
             Assert.False(uttp.GetRequestStorno(out _, out string sMsg));
             Assert.StartsWith("Podaci za storno nisu potpuni", sMsg);
 
-            PayByCard("00002001", "10.00", "1000", "000778");
-            PayByCard("00002002", "20.00", "2000", "000779");
+            PayByCard("00005001", "10.00", "1000", "000778");
+            PayByCard("00005002", "20.00", "2000", "000779");
 
-            FillBill("00002002", "-20.00");
+            FillBill("00005002", "-20.00");
             Assert.False(uttp.GetRequestStorno(out _, out sMsg));
             Assert.StartsWith("Negativni iznos", sMsg);
 
-            FillBill("00002001", "10.00");
+            FillBill("00005001", "10.00");
             Assert.False(uttp.GetRequestStorno(out _, out sMsg));
             Assert.StartsWith("Stornirati možemo samo zadnji", sMsg);
 
-            FillBill("00002002", "20.00");
+            FillBill("00005002", "20.00");
             Assert.True(uttp.GetRequestStorno(out string sRequest, out sMsg), sMsg);
             Assert.StartsWith(STX + "6" + FS + "2000" + new string(FS, 4), sRequest);
         }
@@ -100,8 +99,8 @@ namespace Ixletra.Tests
         [Fact]
         public void Tip_of_a_bill_is_read()
         {
-            Assert.Equal("2.50", uttp.XDbGetNapojnica(sDesk, "00002002"));
-            Assert.Equal("0.00", uttp.XDbGetNapojnica(sDesk, "00002001"));
+            Assert.Equal("2.50", uttp.XDbGetNapojnica(sDesk, "00005002"));
+            Assert.Equal("0.00", uttp.XDbGetNapojnica(sDesk, "00005001"));
         }
     }
 }

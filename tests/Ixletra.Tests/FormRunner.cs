@@ -143,6 +143,12 @@ namespace Ixletra.Tests
             return dataTable;
         }
 
+        // The BILL argument for a bill that NewBills made.
+        public static string Bill(string sDesk, string sRacun, string sIznos)
+        {
+            return sDesk + "|" + sRacun + "|NP1|" + sIznos + "|U1|P" + sDesk;
+        }
+
         public static string NewBills(params string[] totals)
         {
             string sDesk = new Random().Next(100000, 999999).ToString();

@@ -17,14 +17,6 @@ namespace Ixletra.Tests
             return uttp.FillRegParams("", out sPor);
         }
 
-        static void SetReg(string sName, string sValue)
-        {
-            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ELNOTRA_DG\xprog\ECRPOS Control"))
-            {
-                rk.SetValue(sName, sValue);
-            }
-        }
-
         [Theory]
         [InlineData("12.50", 1250)]
         [InlineData("7", 700)]
@@ -53,8 +45,7 @@ namespace Ixletra.Tests
         [Fact]
         public void FillRegParams_takes_the_sequence_of_the_chosen_bank()
         {
-            SetReg("szSequentNum", "0041");
-            SetReg("szSequentNumZ", "0777");
+            FormRunner.SetRegistry("szSequentNum", "0041", "szSequentNumZ", "0777");
             FillBill("EBLGT", "", out _);
             Assert.Equal(41, cecr.iSequentNum);
             FillBill("ZBLGT", "", out _);
@@ -100,9 +91,7 @@ namespace Ixletra.Tests
         [Fact]
         public void Erste_total_request_carries_ids_and_the_next_sequence()
         {
-            SetReg("szTerminalID", "18");
-            SetReg("szSourceID", "19");
-            SetReg("szSequentNum", "0157");
+            FormRunner.SetRegistry("szTerminalID", "18", "szSourceID", "19", "szSequentNum", "0157");
             FillBill("EBLGT", "", out _);
             string sFrame = STX + "01181901588" + "0" + ETX;
             Assert.Equal(STX + sFrame + (char)5, uttp.GetRequestTotalStrErste());

@@ -14,11 +14,6 @@ namespace Ixletra.Tests
             FormRunner.KeepClientConfiguration();
         }
 
-        static string Bill(string sDesk, string sRacun, string sIznos)
-        {
-            return sDesk + "|" + sRacun + "|NP1|" + sIznos + "|U1|P" + sDesk;
-        }
-
         static DataTable Saldo(string sDesk)
         {
             return FormRunner.Query("SELECT operater, duguje, sifra_vrste_dokumenta FROM saldo WHERE porezni_broj = '" + sDesk + "' ORDER BY mjesto");
@@ -32,13 +27,13 @@ namespace Ixletra.Tests
             string sDesk = FormRunner.NewBills("12.50");
             using (new TerminalStandIn(sProtocol))
             {
-                FormRunner form = FormRunner.Main(sTerminal + "R", Bill(sDesk, "00005001", "12.50"));
+                FormRunner form = FormRunner.Main(sTerminal + "R", FormRunner.Bill(sDesk, "00005001", "12.50"));
                 form.WaitFor("btnRacun");
                 Assert.StartsWith(sStatus, form.Text("txtStatus"));
                 Assert.NotEqual("", form.Text("txtPlacenoKartica"));
                 Assert.StartsWith("TRUE", form.Click("btnRacun"));
 
-                form = FormRunner.Main(sTerminal + "S", Bill(sDesk, "00005001", "12.50"));
+                form = FormRunner.Main(sTerminal + "S", FormRunner.Bill(sDesk, "00005001", "12.50"));
                 form.WaitFor("btnRacun");
                 Assert.StartsWith(sStatus, form.Text("txtStatus"));
                 Assert.StartsWith("TRUE", form.Click("btnRacun"));
@@ -59,7 +54,7 @@ namespace Ixletra.Tests
             {
                 foreach (string sAction in new[] { "PBLGR", "PBLGS" })
                 {
-                    Process process = Process.Start(new ProcessStartInfo("mono", sLauncher + " " + sAction + " \"" + Bill(sDesk, "00005001", "7.00") + "\"")
+                    Process process = Process.Start(new ProcessStartInfo("mono", sLauncher + " " + sAction + " \"" + FormRunner.Bill(sDesk, "00005001", "7.00") + "\"")
                     { UseShellExecute = false, WorkingDirectory = sDir });
                     Assert.True(process.WaitForExit(60000), sAction + " did not end");
                     Assert.StartsWith("TRUE", File.ReadAllText(Path.Combine(sDir, "C:\\1XSERVIS\\" + sAction + ".POS")));
@@ -81,7 +76,7 @@ namespace Ixletra.Tests
             string sDesk = FormRunner.NewBills("9.99");
             using (new TerminalStandIn(sProtocol, true))
             {
-                FormRunner form = FormRunner.Main(sAction, Bill(sDesk, "00005001", "9.99"));
+                FormRunner form = FormRunner.Main(sAction, FormRunner.Bill(sDesk, "00005001", "9.99"));
                 form.WaitFor("btnPonovi");
                 Assert.Contains(sStatus, form.Text("txtStatus"));
                 Assert.False(form.Visible("btnRacun"));
@@ -97,7 +92,7 @@ namespace Ixletra.Tests
             string sDesk = FormRunner.NewBills("5.00");
             using (new TerminalStandIn("zaba"))
             {
-                FormRunner form = FormRunner.Main("ZBLGS", Bill(sDesk, "00005001", "5.00"));
+                FormRunner form = FormRunner.Main("ZBLGS", FormRunner.Bill(sDesk, "00005001", "5.00"));
                 form.WaitFor("btnOdustani");
                 Assert.StartsWith("Podaci za storno nisu potpuni", form.Text("txtStatus"));
                 Assert.StartsWith("FALSE", form.Click("btnOdustani"));

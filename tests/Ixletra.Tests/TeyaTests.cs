@@ -58,11 +58,6 @@ namespace Ixletra.Tests
             Assert.True(uttp.SaveRegParamsTeya("", out _));
         }
 
-        static string Bill(string sDesk, string sIznos)
-        {
-            return sDesk + "|00005001|NP1|" + sIznos + "|U1|P" + sDesk;
-        }
-
         static DataTable Saldo(string sDesk)
         {
             return FormRunner.Query("SELECT duguje, potrazuje, sifra_vrste_dokumenta, gateway_payment_id FROM saldo WHERE porezni_broj = '" + sDesk + "'");
@@ -166,14 +161,14 @@ namespace Ixletra.Tests
             Configure("1");
             string sDesk = FormRunner.NewBills("20.00");
             FormRunner.Query("UPDATE glava_dnevnih_racuna SET dbl_d = 2.50 WHERE sifra_blagajne = '" + sDesk + "'");
-            FormRunner form = FormRunner.Main("TBLGR", Bill(sDesk, "20.00"));
+            FormRunner form = FormRunner.Main("TBLGR", FormRunner.Bill(sDesk, "00005001", "20.00"));
             Assert.StartsWith("TRUE", form.Result(30));
             DataTable saldo = Saldo(sDesk);
             Assert.Equal(22.50m, (decimal)saldo.Rows[0]["duguje"]);
             Assert.Equal(2.50m, (decimal)saldo.Rows[0]["potrazuje"]);
             Assert.StartsWith("gw_", saldo.Rows[0]["gateway_payment_id"].ToString());
 
-            form = FormRunner.Main("TBLGS", Bill(sDesk, "20.00"));
+            form = FormRunner.Main("TBLGS", FormRunner.Bill(sDesk, "00005001", "20.00"));
             Assert.StartsWith("TRUE", form.Result(30));
             Assert.Equal("05", Saldo(sDesk).Rows[0]["sifra_vrste_dokumenta"]);
         }
@@ -182,7 +177,7 @@ namespace Ixletra.Tests
         public void Refund_is_refused_when_refunds_are_disabled()
         {
             Configure("0");
-            FormRunner form = FormRunner.Main("TBLGS", Bill(FormRunner.NewBills("5.00"), "5.00"));
+            FormRunner form = FormRunner.Main("TBLGS", FormRunner.Bill(FormRunner.NewBills("5.00"), "00005001", "5.00"));
             form.WaitFor("btnPonovi");
             Assert.Equal("STORNO TRANSAKCIJE JE ISKLJUČENO U KONFIGURACIJAMA!", form.Text("txtStatus"));
             Assert.StartsWith("FALSE", form.Click("btnOdustani"));
@@ -193,7 +188,7 @@ namespace Ixletra.Tests
         {
             Configure("0");
             string sDesk = FormRunner.NewBills("8.00");
-            FormRunner form = FormRunner.Main("TBLGR", Bill(sDesk, "8.00"));
+            FormRunner form = FormRunner.Main("TBLGR", FormRunner.Bill(sDesk, "00005001", "8.00"));
             form.Press("BtnPrekiniTransakciju");
             form.WaitFor("btnPonovi", 30);
             Assert.Equal("ODBIJENO: CANCELLED_BY_EPOS", form.Text("txtStatus"));
