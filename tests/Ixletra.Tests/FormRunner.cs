@@ -23,6 +23,9 @@ namespace Ixletra.Tests
         // puts its web configuration in place of the client one that holds Ixletra's connection string.
         static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
         static readonly object clientConfiguration = configSystem.GetValue(null);
+        // Mono lists a form in Application.OpenForms from its Load on, and sets this once Load has run and the form is shown.
+        static readonly FieldInfo shown = typeof(Form).GetField("shown_raised", BindingFlags.Instance | BindingFlags.NonPublic);
+        static FormRunner last;
         public Form Form;
         ManualResetEvent ended = new ManualResetEvent(false);
 
@@ -57,6 +60,7 @@ namespace Ixletra.Tests
             Form[] before = Application.OpenForms.Cast<Form>().ToArray();
             FormRunner runner = new FormRunner();
             mains.Add(Tuple.Create(args, runner.ended));
+            last = runner;
             runner.Form = WaitForm(f => !before.Contains(f));
             return runner;
         }
@@ -64,8 +68,19 @@ namespace Ixletra.Tests
         public static Form WaitForm(Func<Form, bool> which)
         {
             Form form = null;
-            Wait(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(which)) != null, 20);
+            Wait(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(which)) != null && (bool)shown.GetValue(form), 20);
             return form;
+        }
+
+        // Closes what a failed test left open, the newest form first (a modal one ends its own loop), until its Main has returned.
+        public static void CloseForms()
+        {
+            Wait(() =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault();
+                try { form?.BeginInvoke(new Action(form.Close)); } catch (Exception) { }
+                return last == null || last.ended.WaitOne(100);
+            }, 20);
         }
 
         static void Wait(Func<bool> condition, int seconds)
@@ -106,6 +121,14 @@ namespace Ixletra.Tests
         public void Press(string button)
         {
             Form.BeginInvoke(new Action(() => ((Button)Form.Controls.Find(button, true)[0]).PerformClick()));
+        }
+
+        // Closes a dialog over the form and waits until its ShowDialog has returned: a modal loop sees the close
+        // only after the next message, and one that handles the form's next click would leave the form's own loop running.
+        public void CloseDialog(Form dialog)
+        {
+            dialog.Invoke(new Action(dialog.Close));
+            WaitUntil(f => !dialog.IsHandleCreated);
         }
 
         public void WaitUntil(Func<Form, bool> condition, int seconds = 20)

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using System.Diagnostics;
@@ -7,11 +8,16 @@ using Xunit;
 namespace Ixletra.Tests
 {
     // Each terminal form as Main starts it, against the card terminal and SQL Server stand-ins.
-    public class SerialTerminalTests
+    public class SerialTerminalTests : IDisposable
     {
         public SerialTerminalTests()
         {
             FormRunner.KeepClientConfiguration();
+        }
+
+        public void Dispose()
+        {
+            FormRunner.CloseForms();
         }
 
         static DataTable Saldo(string sDesk)

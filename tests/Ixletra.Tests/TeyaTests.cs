@@ -12,7 +12,7 @@ using Xunit;
 namespace Ixletra.Tests
 {
     // The Teya forms as Main starts them, against the Teya API and SQL Server stand-ins.
-    public class TeyaTests
+    public class TeyaTests : IDisposable
     {
         const string Api = "http://127.0.0.1:5180";
         const string StoreId = "7f3c1a52-0002-4a6e-9d1e-5a1b2c3d4e02", TerminalId = "c0a8e1f2-0201-4b7a-8c9d-1e2f3a4b5c03";
@@ -20,6 +20,11 @@ namespace Ixletra.Tests
         public TeyaTests()
         {
             FormRunner.KeepClientConfiguration();
+        }
+
+        public void Dispose()
+        {
+            FormRunner.CloseForms();
         }
 
         // Device flow through the program's own Token calls, then the settings the configuration screen saves.
@@ -114,7 +119,7 @@ namespace Ixletra.Tests
             form.Press("btnSaveAll");
             Form message = FormRunner.WaitForm(f => f.GetType().Name == "MessageBoxForm");
             Assert.True(form.Visible("btnSaveAll"));
-            message.Invoke(new Action(message.Close));
+            form.CloseDialog(message);
             Assert.StartsWith("TRUE", form.Click("btnCancel"));
             uttp.FillRegParamsTeya("", out _);
             Assert.Equal("0", Teya.enableRefund);
