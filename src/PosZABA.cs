@@ -601,10 +601,9 @@ namespace Ixletra
                     timer1.Interval = 90000;
                     timer1.Enabled = true;
                     ShowStatusMsg("Pratite ekran na POS uređaju i pričekajte ispis potvrde o transakciji!", 2);
-                    return;
                 }
                 // Może primi NAC odmah
-                if (text.IndexOf(cecr.szEsc21) != -1)
+                else if (text.IndexOf(cecr.szEsc21) != -1)
                 {
                     timer1.Enabled = false;
                     timer1.Interval = 100;
@@ -614,7 +613,7 @@ namespace Ixletra
                     return;
                 }
             }
-            else if (bPoc   &&   iModel < 50  &&  text.IndexOf(cecr.szEsc3) != -1)
+            if (bPoc   &&   iModel < 50  &&  text.IndexOf(cecr.szEsc3) != -1)
             {
                 timer1.Enabled = false;
                 IfParseFor(sOdgovor);

@@ -453,7 +453,7 @@ namespace Ixletra
                     }
                 }
             }
-            else
+            if (this.bPoc || this.iModel >= 50)
             {
                 if(this.bPoc && this.iModel < 50)
                 {

@@ -427,7 +427,7 @@ namespace Ixletra
                     utt.TrcLog(cecr.szEsc6, "Write byte 6 after POS device return NAC char(21)");
                 }
             }
-            else if (bPoc == true && iModel < 50)
+            if (bPoc == true && iModel < 50)
             {
                 if(text.IndexOf(cecr.szEsc3) != -1)
                 {

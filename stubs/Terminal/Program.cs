@@ -4,14 +4,15 @@
 // For each request frame (STX ... ETX LRC, LRC = XOR of the bytes after the first STX) it checks the
 // checksum (NAK when wrong), answers ACK, and after a pause a response built from the request:
 // amount, sequence number and transaction type come from the request; card data, approval code,
-// date and time are its own. Totals add up what it approved since it started. --decline refuses.
+// date and time are its own. Totals add up what it approved since it started. --decline refuses, at once:
+// the refusal goes out together with the ACK.
 using System.Text;
 
 const byte STX = 2, ETX = 3, ACK = 6, NAK = 21, FS = 28;
 string protocol = args.Length > 0 ? args[0] : "zaba";
 bool decline = args.Contains("--decline");
 int pause = 800;
-Stream input = Console.OpenStandardInput(), output = Console.OpenStandardOutput();
+Stream input = Console.OpenStandardInput(), output = new BufferedStream(Console.OpenStandardOutput());
 decimal sales = 0, refunds = 0;
 int salesCount = 0, refundsCount = 0, approvals = 0, pending = -1;
 
@@ -33,8 +34,11 @@ while (true)
     string[] fields = text.Split((char)FS);
     Log("request " + text.Replace((char)FS, '|'));
     output.Write(new[] { ACK });
-    output.Flush();
-    Thread.Sleep(pause);
+    if (!decline)
+    {
+        output.Flush();
+        Thread.Sleep(pause);
+    }
 
     if (protocol == "zaba") Send(Zaba(fields));
     else
