@@ -468,8 +468,8 @@ namespace Ixletra
                 }
                 else
                 {
-                    //--- 70 ili 700 --
-                    if (this.iModel == 70 || this.iModel == 700)
+                    //--- 70 ili 700, 80 ili 800 --
+                    if (this.iModel == 70 || this.iModel == 700 || this.iModel == 80 || this.iModel == 800)
                     {
                         if (text.IndexOf(cecr.szEsc3) != -1)
                         {

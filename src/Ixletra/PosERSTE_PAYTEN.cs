@@ -437,7 +437,7 @@ namespace Ixletra
                     sOdgovor = String.Empty;
                 }
             }
-            else if (iModel == 70 || iModel == 700)
+            else if (iModel == 70 || iModel == 700 || iModel == 80 || iModel == 800)
             {
                 if (text.IndexOf(cecr.szEsc3) != -1)
                 {

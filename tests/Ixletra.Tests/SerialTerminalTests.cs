@@ -110,8 +110,8 @@ namespace Ixletra.Tests
         [InlineData("PBLGT", "payten", "TOTAL: \r\nProdaja: 0.00")]
         [InlineData("ZBLGT", "zaba", "PRIČEKAJTE ISPIS TOTALA")]
         [InlineData("ZBLGE", "zaba", "PRIČEKAJTE ISPIS KRAJA DANA")]
-        [InlineData("EBLGE", "erste", "PRIČEKAJTE ISPIS KRAJA DANA")]
-        [InlineData("PBLGE", "payten", "PRIČEKAJTE ISPIS KRAJA DANA")]
+        [InlineData("EBLGE", "erste", "TOTAL: \r\nProdano: 0.00")]
+        [InlineData("PBLGE", "payten", "TOTAL: \r\nProdaja: 0.00")]
         public void Total_and_end_of_day_reach_the_terminal(string sAction, string sProtocol, string sStatus)
         {
             using (new TerminalStandIn(sProtocol))
