@@ -539,10 +539,10 @@ namespace Ixletra
             //***************************************************************************************************
             // ERROR #
             //***************************************************************************************************
-            if (sReceive.IndexOf("22000000", 0, 12) > -1)
+            if (sReceive.IndexOf("22000000", 0, Math.Min(12, sReceive.Length)) > -1)
             {
                 SetVisibleButtons(2);
-                szMsg = ParseMsg(sReceive, sReceive.IndexOf("22000000", 0, 12));
+                szMsg = ParseMsg(sReceive, sReceive.IndexOf("22000000", 0, Math.Min(12, sReceive.Length)));
                 if (szMsg.Length < 2)
                 {
                     szMsg = "ODBIJENO Error 22000000";
@@ -556,9 +556,9 @@ namespace Ixletra
             //***************************************************************************************************
             // PRIČEKAJTE #
             //***************************************************************************************************
-            if (sReceive.IndexOf("20000000", 0, 12) > -1)
+            if (sReceive.IndexOf("20000000", 0, Math.Min(12, sReceive.Length)) > -1)
             {
-                szMsg = ParseMsg(sReceive, sReceive.IndexOf("20000000", 0, 12));
+                szMsg = ParseMsg(sReceive, sReceive.IndexOf("20000000", 0, Math.Min(12, sReceive.Length)));
                 if (szMsg.Length < 2)
                 {
                     szMsg = "PRIČEKAJTE";

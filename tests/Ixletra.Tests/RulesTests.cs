@@ -147,6 +147,12 @@ namespace Ixletra.Tests
             AssertErste();
             uttp.ParsePosAnswerErstePayten("garbage" + sAnswer);
             AssertErste();
+
+            string sShort = (char)6 + "" + STX + "00181901580105" + ETX + "x";
+            uttp.ParsePosAnswerErste(sShort);
+            Assert.Equal("", XAns.szTransFlag);
+            uttp.ParsePosAnswerErstePayten(sShort);
+            Assert.Equal("", XAns.szTransFlag);
         }
 
         static void AssertErste()

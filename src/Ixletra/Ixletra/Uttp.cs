@@ -877,7 +877,7 @@ namespace Ixletra
             ZeroXAns();
 
             sTmp = sTmp.Trim();
-            if (sTmp.Length < 15)
+            if (sTmp.Length < 37)
             {
                 return;
             }
@@ -1275,7 +1275,7 @@ namespace Ixletra
             ZeroXAns();
 
             pszReceEvent = pszReceEvent.Trim();
-            if (pszReceEvent.Length < 15)
+            if (pszReceEvent.TrimStart((char)6).Length < 37)
             {
                 return;
             }
