@@ -542,7 +542,10 @@ namespace Ixletra
             //--- transakcija odobrena ---
             if (XAns.szTransFlag == "01" || XAns.szTransFlag == "02" || XAns.szTransFlag == "99")
             {
-                uttp.XDbUpdtCtrl(cecr.szBlag, cecr.szRacun, XAns.szNumDatVrij, out sErr);
+                if (!uttp.XDbUpdtCtrl(cecr.szBlag, cecr.szRacun, XAns.szNumDatVrij, out sErr))
+                {
+                    MessageBox.Show("Error - knjiženje sequece nije uspjelo!");
+                }
                 //--- napuni strukturu za Txt File -----
                 XAns.szUlaz = cecr.szUlaz;
                 XAns.szBlagajna = cecr.szBlag;

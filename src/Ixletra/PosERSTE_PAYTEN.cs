@@ -581,7 +581,10 @@ namespace Ixletra
 
             if (XAns.szTransFlag == "01" || XAns.szTransFlag == "02" || XAns.szTransFlag == "99")
             {
-                uttp.XDbUpdtCtrl(cecr.szBlag, cecr.szRacun, XAns.szNumDatVrij, out szLocErrMSG);
+                if (!uttp.XDbUpdtCtrl(cecr.szBlag, cecr.szRacun, XAns.szNumDatVrij, out szLocErrMSG))
+                {
+                    MessageBox.Show("Error - knjiženje sequece nije uspjelo!");
+                }
 
                 XAns.szUlaz = cecr.szUlaz;
                 XAns.szBlagajna = cecr.szBlag;
