@@ -277,11 +277,8 @@ namespace Ixletra
                 {
                     // parsiranje odgovor
                     IfParseFor(modelResult);
-                    if (modelResult.Metadata != null)
-                    {
-                        result = true;
-                        break;
-                    }
+                    result = true;
+                    break;
                 }
                 else if (modelResult.Status == "CANCELLING")
                 {
@@ -362,14 +359,13 @@ namespace Ixletra
         /// <param name="paymentRequestId"></param>
         private async void CancelPaymentRequest(string paymentRequestId)
         {
+            prekiniTransakciju = false;
             try
             {
                 await OAuth.ApiRequest.CancelPaymentRequest(paymentRequestId);
-                prekiniTransakciju = false;
             }
             catch (Exception ex)
             {
-                prekiniTransakciju = false;
                 MessageBox.Show("Nije uspjelo prekidanje transakcije.\nProbajte prekinuti na Teya pos terminalu.");
                 utt.TrcLog("ERROR CancelPaymentRequest()", ex.Message.ToString());
             }

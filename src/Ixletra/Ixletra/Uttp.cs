@@ -1863,7 +1863,7 @@ namespace Ixletra
 			strSqlCommand.Append(SqlStr(XAns.szCardSource) + "','");
 			strSqlCommand.Append(SqlStr(XAns.szPinEntry) + "','");
 			strSqlCommand.Append(SqlStr(XAns.szTransFlag) + "','");
-			strSqlCommand.Append(XAns.szSeqNum = "XX','");
+			strSqlCommand.Append("XX','");
 			strSqlCommand.Append(SqlStr(XAns.szMsgForDisp) + "','");
 			strSqlCommand.Append(SqlStr(XAns.szBlagajna) + "','");
 			strSqlCommand.Append(SqlStr(XAns.szNumDatVrij) + "','");
