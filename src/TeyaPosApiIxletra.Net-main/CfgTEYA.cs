@@ -149,6 +149,7 @@ namespace Ixletra
             if (!uttp.SaveRegParamsTeya(tprn.szStr2, out poruka))
             {
                 MessageBox.Show(poruka);
+                return;
             }
             uttp.CreateInfoPosFile("TRUE", "TEYA CONFIG FILE ON SAVE BUTTON");
             this.Close();
@@ -343,9 +344,11 @@ namespace Ixletra
             {
                 Bitmap bmp;
                 using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(deviceVerificationModel.QrCode.Split(',')[1].ToString())))
+                using (Image image = Image.FromStream(ms))
                 {
-                    bmp = new Bitmap(Image.FromStream(ms));
+                    bmp = new Bitmap(image);
                 }
+                PicBoxQr.Image?.Dispose();
                 PicBoxQr.Image = bmp;
             }
             catch
