@@ -96,7 +96,7 @@ namespace Ixletra
                     txtSifNpBlag.Text = "TOTAL";
                     this.iModel = 70;
                     this.Text = "TOTAL (ERSTE POS UREĐAJ)";
-                    SendeTotalRequestErste();
+                    SendTotalRequestErste();
                 }
                 //--- 80= Akcija za END DAY (KRAJ DANA) -->samo tipovi 2 i 88 iz acq-institut ------
                 else if (tprn.szText0[4] == 'E') //čeka da se end tag 4: netoTotals
@@ -247,7 +247,7 @@ namespace Ixletra
                 else if (tprn.szText0[4] == 'T') //čeka da se end tag 4: netoTotals
                 {
                     this.iModel = 70;
-                    SendeTotalRequestErste();
+                    SendTotalRequestErste();
                 }
                 //--- 80= Akcija za END DAY (KRAJ DANA) -->samo tipovi 2 i 88 iz acq-institut ------
                 else if (tprn.szText0[4] == 'E') //čeka da se end tag 4: netoTotals
@@ -376,7 +376,7 @@ namespace Ixletra
             return true;
         }
         //--- total ---
-        private void SendeTotalRequestErste()
+        private void SendTotalRequestErste()
         {
             sZahtjev = uttp.GetRequestTotalStrErste();
             utt.TrcLog(this.sZahtjev, "ERSTE Request Total");

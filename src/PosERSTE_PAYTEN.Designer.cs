@@ -239,7 +239,7 @@ namespace Ixletra
             this.Name = "PosERSTE_PAYTEN";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "ERSTE PAYTEN POS";
-            this.Load += new System.EventHandler(this.PosERSTE_Load);
+            this.Load += new System.EventHandler(this.PosERSTE_PAYTEN_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);

@@ -29,7 +29,7 @@ namespace Ixletra
             ComPort.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived_1);
         }
 
-        private void PosERSTE_Load(object sender, EventArgs e)
+        private void PosERSTE_PAYTEN_Load(object sender, EventArgs e)
         {
             string szMsg = String.Empty;
             if (!uttp.FillRegParams(tprn.szStr2, out szMsg))
@@ -115,7 +115,7 @@ namespace Ixletra
                     txtSifNpBlag.Text = @"TOTAL";
                     iModel = 70;
                     Text = @"TOTAL (ERSTE POS UREĐAJ)";
-                    SendeTotalRequestErste();
+                    SendTotalRequestErste();
                 }
                 else if ((char)tprn.szText0[4] == 'E')
                 {
@@ -248,7 +248,7 @@ namespace Ixletra
                 else if ((char)tprn.szText0[4] == 'T')
                 {
                     iModel = 70;
-                    SendeTotalRequestErste();
+                    SendTotalRequestErste();
                 }
                 else if ((char)tprn.szText0[4] == 'E')
                 {
@@ -351,7 +351,7 @@ namespace Ixletra
             return true;
         }
 
-        private void SendeTotalRequestErste()
+        private void SendTotalRequestErste()
         {
             sZahtjev = uttp.GetRequestTotalStrErste();
 
@@ -432,7 +432,7 @@ namespace Ixletra
                 if(text.IndexOf(cecr.szEsc3) != -1)
                 {
                     timer1.Enabled = false;
-                    IfParseForErstePeyten(sOdgovor);
+                    IfParseForErstePayten(sOdgovor);
                     ComPort.Write(cecr.szEsc6);
                     sOdgovor = String.Empty;
                 }
@@ -532,7 +532,7 @@ namespace Ixletra
 
         }
 
-        private bool IfParseForErstePeyten(string sReceive)
+        private bool IfParseForErstePayten(string sReceive)
         {
             bool bBack = true;
             string szMsg = String.Empty;
@@ -640,13 +640,13 @@ namespace Ixletra
 
         private void btnOdgovor_Click(object sender, EventArgs e)
         {
-            KOMUNIKACIJA_SA_POS uSearch = new KOMUNIKACIJA_SA_POS();
-            uSearch.sSendReceive = "REQUEST:" + Environment.NewLine;
-            uSearch.sSendReceive += sZahtjev + Environment.NewLine;
-            uSearch.sSendReceive += "RESPONSE:" + Environment.NewLine;
-            uSearch.sSendReceive += sOdgovor + Environment.NewLine;
-            uSearch.TopMost = true;
-            uSearch.ShowDialog();
+            KOMUNIKACIJA_SA_POS dlOdgovor = new KOMUNIKACIJA_SA_POS();
+            dlOdgovor.sSendReceive = "REQUEST:" + Environment.NewLine;
+            dlOdgovor.sSendReceive += sZahtjev + Environment.NewLine;
+            dlOdgovor.sSendReceive += "RESPONSE:" + Environment.NewLine;
+            dlOdgovor.sSendReceive += sOdgovor + Environment.NewLine;
+            dlOdgovor.TopMost = true;
+            dlOdgovor.ShowDialog();
         }
 
         private void ShowStatusMsg(string sMsg, int iColor)

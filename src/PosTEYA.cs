@@ -49,14 +49,14 @@ namespace Ixletra
                 {
                     txtSifNpBlag.Text = cecr.szNpSif;
                     this.Text = "KNJIŽENJE RAČUNA (TEYA POS UREĐAJ)";
-                    this.Models(1);
+                    ShowModel(1);
                     if (await SendRacunRequest())
                     {
                         iModel = 1;
                     }
                     else
                     {
-                        this.Models(0);
+                        ShowModel(0);
                         ShowStatusMsg(poruka, 1);
                     }
                 }
@@ -64,7 +64,7 @@ namespace Ixletra
                 {
                     txtSifNpBlag.Text = "STORNO";
                     this.Text = "STORNO TRANSAKCIJE (TEYA POS UREĐAJ)";
-                    this.Models(2);
+                    ShowModel(2);
 
                     //======= SEND STORNO REQUEST
                     if (await SendStornoRequest())
@@ -73,13 +73,13 @@ namespace Ixletra
                     }
                     else
                     {
-                        this.Models(0);
+                        ShowModel(0);
                         ShowStatusMsg(poruka, 1);
                     }
                 }
                 else
                 {
-                    this.Models(0);
+                    ShowModel(0);
                     this.Text = "ERROR - NE POSTOJEĆI POSTUPAK ZA POS UREĐAJ";
                     utt.TrcLog("Error Tprninport -> arg[1] = " + tprn.szText0, " (TBLGR) Last letter can be  R,S,T,E,C  -> R=Račun, S=Storno računa, T=Total, E=END DAY, C = CONFIGURACIJE");
                     ShowStatusMsg("TRAŽENI ZAHTJEV NIJE PREDVIĐEN", 1);
@@ -87,7 +87,7 @@ namespace Ixletra
             }
             else
             {
-                this.Models(0);
+                ShowModel(0);
             }
         }
 
@@ -109,7 +109,7 @@ namespace Ixletra
             return true;
         }
 
-        private void Models(int iModel)
+        private void ShowModel(int iModel)
         {
             Cursor.Current = Cursors.Default;
             //---- TIP= 0 sve je off
@@ -154,33 +154,33 @@ namespace Ixletra
             poruka = "";
             if (tprn.szText0[4] == 'R')
             {
-                this.Models(1);
+                ShowModel(1);
                 if (await SendRacunRequest())
                 {
                     iModel = 1;
                 }
                 else
                 {
-                    this.Models(0);
+                    ShowModel(0);
                     ShowStatusMsg(poruka, 1);
                 }
             }
             else if (tprn.szText0[4] == 'S')
             {
-                this.Models(2);
+                ShowModel(2);
                 if (await SendStornoRequest())
                 {
                     iModel = 2;
                 }
                 else
                 {
-                    this.Models(0);
+                    ShowModel(0);
                     ShowStatusMsg(poruka, 1);
                 }
             }
             else
             {
-                this.Models(0);
+                ShowModel(0);
                 utt.TrcLog("Error Ixletra -> on Ponovi iModel=" + iModel.ToString(), " Error iModel");
                 ShowStatusMsg("TRAŽENI ZAHTJEV NIJE PREDVIĐEN", 1);
             }
@@ -206,12 +206,12 @@ namespace Ixletra
             RequestPaymentResponseModel modelResult;
             try
             {
-                modelResult = await OAuth.ApiRequest.CreatePaymenRequest(sZahtjev);
+                modelResult = await OAuth.ApiRequest.CreatePaymentRequest(sZahtjev);
             }
             catch (Exception ex)
             {
                 poruka = (ex.Message.ToString());
-                utt.TrcLog("CreatePaymenRequest() ", ex.ToString());
+                utt.TrcLog("CreatePaymentRequest() ", ex.ToString());
                 return false;
             }
 
@@ -391,15 +391,15 @@ namespace Ixletra
                 return false;
             }
 
-            RetriveRefundModel modelStorno;
+            RetrieveRefundModel modelStorno;
             try
             {
                 modelStorno = await OAuth.ApiRequest.MakeRefund(sZahtjev);
             }
-            catch (Exception SendStornoReQuest)
+            catch (Exception ex)
             {
-                poruka = SendStornoReQuest.Message.ToString();
-                utt.TrcLog("MakeRefund() ", SendStornoReQuest.ToString());
+                poruka = ex.Message.ToString();
+                utt.TrcLog("MakeRefund() ", ex.ToString());
                 return false;
             }
 
@@ -496,15 +496,15 @@ namespace Ixletra
         /// <param name="e"></param>
         private void btnOdgovor_Click(object sender, EventArgs e)
         {
-            string test = "REQUEST:" + Environment.NewLine;
-            test += this.sZahtjev + Environment.NewLine;
-            test += "RESPONSE:" + Environment.NewLine;
-            test += this.sOdgovor + Environment.NewLine;
+            string sKomunikacija = "REQUEST:" + Environment.NewLine;
+            sKomunikacija += this.sZahtjev + Environment.NewLine;
+            sKomunikacija += "RESPONSE:" + Environment.NewLine;
+            sKomunikacija += this.sOdgovor + Environment.NewLine;
 
             KOMUNIKACIJA_SA_POS ispisOdgovora = new KOMUNIKACIJA_SA_POS
             {
                 TopMost = true,
-                sSendReceive = test
+                sSendReceive = sKomunikacija
             };
             ispisOdgovora.ShowDialog();
         }

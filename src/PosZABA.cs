@@ -623,7 +623,7 @@ namespace Ixletra
 
         private bool IfParseFor(string sReceive)
         {
-            bool iRet = true;
+            bool bRet = true;
             string sMsg = String.Empty;
             uttp.ParsePosAnswer(sReceive);
             uttp.LockSequence("N");
@@ -648,7 +648,7 @@ namespace Ixletra
 
             utt.TrcLog(sOdgovor, "Response");
             txtPlacenoKartica.Text = XAns.szCardAssoc;            
-            return iRet;
+            return bRet;
         }
 
         private void btnOdustani_Click(object sender, EventArgs e)

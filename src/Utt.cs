@@ -42,7 +42,7 @@ namespace Ixletra
 		{
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(sValue));
 		}
-		public static string DecodeFom(string sValue)
+		public static string DecodeFrom(string sValue)
 		{
 			return Encoding.UTF8.GetString(Convert.FromBase64String(sValue));
 		}

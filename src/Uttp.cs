@@ -1111,11 +1111,11 @@ namespace Ixletra
 
 			string str1, str2;
 			str1 = str2 = string.Empty;
-			string szTransactiN = "91";
+			string szTransaction = "91";
 
 			// <STX> 01 18 19 0158 91 <ETX> 10D2
 			str1 = string.Format("{0,1}01{1,2}{2,2}{3,4}{4,2}{5,1}", cecr.szEsc2, cecr.szTerminalID, cecr.szSourceID, 
-				                                      iSeqNum.ToString("0000"), szTransactiN, cecr.szEsc3);
+				                                      iSeqNum.ToString("0000"), szTransaction, cecr.szEsc3);
 			str2 = GetXorCheckSumAscii(str1);
 			return (string.Format("{0,1}{1}{2,1}", cecr.szEsc2, str1, str2));
 		}
@@ -1126,11 +1126,11 @@ namespace Ixletra
 
 			string str1, str2;
 			str1 = str2 = string.Empty;
-			string szTransactiN = "90";
+			string szTransaction = "90";
 
 			// <STX> 01 18 19 0158 90 <ETX> 10D2
 			str1 = string.Format("{0,1}01{1,2}{2,2}{3,4}{4,2}{5,1}", cecr.szEsc2, cecr.szTerminalID, cecr.szSourceID, 
-				iSeqNum.ToString("0000"), szTransactiN, cecr.szEsc3);
+				iSeqNum.ToString("0000"), szTransaction, cecr.szEsc3);
 			str2 = GetXorCheckSumAscii(str1);
 			return (string.Format("{0,1}{1}{2,1}", cecr.szEsc2, str1, str2));
 		}
@@ -1141,11 +1141,11 @@ namespace Ixletra
 
 			string str1, str2;
 			str1 = str2 = string.Empty;
-			string szTransactiN = "80";
+			string szTransaction = "80";
 
 			// Request: <STX>01180158800000<ETX>14<CR>	
 			str1 = string.Format("{0,1}01{1,2}{2,2}{3,4}{4,2}{5,1}", cecr.szEsc2, cecr.szTerminalID, cecr.szSourceID, 
-				iSeqNum.ToString("0000"), szTransactiN, cecr.szEsc3);
+				iSeqNum.ToString("0000"), szTransaction, cecr.szEsc3);
 			str2 = GetXorCheckSumAscii(str1);
 			return (string.Format("{0,1}{1}{2,1}", cecr.szEsc2, str1, str2));
 		}
@@ -1156,11 +1156,11 @@ namespace Ixletra
 
 			string str1, str2;
 			str1 = str2 = string.Empty;
-			string szTransactiN = "10";
+			string szTransaction = "10";
 
 			// <STX> 01 18 19 0158 10 <ETX> 119B
 			str1 = string.Format("{0,1}01{1,2}{2,2}{3,4}{4,2}{5,1}", cecr.szEsc2, cecr.szTerminalID, cecr.szSourceID, 
-				iSeqNum.ToString("0000"), szTransactiN, cecr.szEsc3);
+				iSeqNum.ToString("0000"), szTransaction, cecr.szEsc3);
 			str2 = GetXorCheckSumAscii(str1);
 			return (string.Format("{0,1}{1}{2,1}", cecr.szEsc2, str1, str2));
 		}
@@ -1552,11 +1552,11 @@ namespace Ixletra
 			if (rk != null)
 			{
 				// Parametri pristupa serveru
-				Teya.clientId = utt.HexToStr(utt.DecodeFom((string)rk.GetValue("szTeyaClientId", "")));
-				Teya.clientSecret = utt.HexToStr(utt.DecodeFom((string)rk.GetValue("szTeyaClientSecret", "")));
+				Teya.clientId = utt.HexToStr(utt.DecodeFrom((string)rk.GetValue("szTeyaClientId", "")));
+				Teya.clientSecret = utt.HexToStr(utt.DecodeFrom((string)rk.GetValue("szTeyaClientSecret", "")));
 				Teya.deviceCode = (string)rk.GetValue("szTeyaDeviceCode", "");
-				Teya.accessToken = utt.HexToStr(utt.DecodeFom((string)rk.GetValue("szTeyaAccessToken", "")));
-				Teya.refreshToken = utt.HexToStr(utt.DecodeFom((string)rk.GetValue("szTeyaRefreshToken", "")));
+				Teya.accessToken = utt.HexToStr(utt.DecodeFrom((string)rk.GetValue("szTeyaAccessToken", "")));
+				Teya.refreshToken = utt.HexToStr(utt.DecodeFrom((string)rk.GetValue("szTeyaRefreshToken", "")));
 				Teya.expiresIn = (string)rk.GetValue("szTeyaExpiresIn", "");
 				Teya.tokenType = (string)rk.GetValue("szTeyaTokenType", "");
 				Teya.storeId = (string)rk.GetValue("szTeyaStoreId", "");
@@ -1750,7 +1750,7 @@ namespace Ixletra
 		public static void ParsePosAnswerTeya(Ixletra.Models.RetrievePaymentModel retrievePaymentModel)
 		{
 			ZeroXAns();
-			string sss = string.Empty;
+			string sIznos = string.Empty;
 
 			if (retrievePaymentModel.Metadata != null)
 			{
@@ -1769,10 +1769,10 @@ namespace Ixletra
 			XAns.szExpirDate  = "xx/xx";
 			XAns.szTransFlag  = new string(retrievePaymentModel.TransactionType.Take(2).ToArray()); 
 			
-            sss = retrievePaymentModel.RequestedAmount.Amount.ToString();
+            sIznos = retrievePaymentModel.RequestedAmount.Amount.ToString();
 			decimal dT;
 
-            string stp = retrievePaymentModel.RequestedAmount.Tip.ToString();
+            string sNapojnica = retrievePaymentModel.RequestedAmount.Tip.ToString();
             XAns.szTID        = Teya.terminalId;
 
             XAns.szTransType = cecr.szTransType;
@@ -1784,7 +1784,7 @@ namespace Ixletra
                 XAns.gatewayPaymentId = retrievePaymentModel.GatewayPaymentId;
                 XAns.szCurrency       = retrievePaymentModel.RequestedAmount.Currency;
 
-                if (decimal.TryParse(sss, out dT))
+                if (decimal.TryParse(sIznos, out dT))
                 {
                     XAns.dIznos1 = dT / (decimal)100.00;
                 }
@@ -1793,7 +1793,7 @@ namespace Ixletra
                     XAns.dIznos1 = (decimal)0.00;
                 }
 
-                if (decimal.TryParse(stp, out dT))
+                if (decimal.TryParse(sNapojnica, out dT))
                 {
                     XAns.dNapojnica = dT / (decimal)100.00;
                 }

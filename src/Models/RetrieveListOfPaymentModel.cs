@@ -6,13 +6,13 @@ namespace Ixletra.Models
     public class RetrieveListOfPaymentModel
     {
         [JsonProperty("pagination")]
-        public PageInation Pagination { get; set; }
+        public PaginationModel Pagination { get; set; }
 
         [JsonProperty("payment_requests")]
         public List<RetrievePaymentModel> PaymentRequests { get; set; }
     }
 
-    public class PageInation
+    public class PaginationModel
     {
         [JsonProperty("limit")]
         public int Limit { get; set; }

@@ -61,7 +61,7 @@ namespace Ixletra.OAuth
             return JsonConvert.DeserializeObject<TerminalsModel>(jsonContent);
         }
 
-        public static async Task<RequestPaymentResponseModel> CreatePaymenRequest(string jsonRequest)
+        public static async Task<RequestPaymentResponseModel> CreatePaymentRequest(string jsonRequest)
         {
             var oauthValues = new OAuthValues();
             oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/payment-requests");
@@ -72,10 +72,10 @@ namespace Ixletra.OAuth
 
             //Call to the API
             var apiResponse = await httpClient.SendAsync(request);
-            utt.TrcLog("CreatePaymenRequest() JSON REQUEST ", jsonRequest);
+            utt.TrcLog("CreatePaymentRequest() JSON REQUEST ", jsonRequest);
 
             var jsonContent = await apiResponse.Content.ReadAsStringAsync();
-            utt.TrcLog("CreatePaymenRequest() " + apiResponse.ToString(), jsonContent.ToString());
+            utt.TrcLog("CreatePaymentRequest() " + apiResponse.ToString(), jsonContent.ToString());
 
             // Refresh the token and try again
             if (apiResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -87,7 +87,7 @@ namespace Ixletra.OAuth
                     request = CreateHttpRequestMessage(oauthValues, HttpMethod.Post, jsonRequest);
                     apiResponse = await httpClient.SendAsync(request);
                     jsonContent = await apiResponse.Content.ReadAsStringAsync();
-                    utt.TrcLog("CreatePaymenRequest() " + apiResponse.ToString(), jsonContent.ToString());
+                    utt.TrcLog("CreatePaymentRequest() " + apiResponse.ToString(), jsonContent.ToString());
                 }
             }
 
@@ -182,7 +182,7 @@ namespace Ixletra.OAuth
             return JsonConvert.DeserializeObject<CancelPaymentModel>(jsonContent);
         }
 
-        public static async Task<RetriveRefundModel> MakeRefund(string jsonRequest)
+        public static async Task<RetrieveRefundModel> MakeRefund(string jsonRequest)
         {
             var oauthValues = new OAuthValues();
             oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/refunds");
@@ -220,7 +220,7 @@ namespace Ixletra.OAuth
                     throw new HttpRequestException(apiResponse.ReasonPhrase);
                 }
             }
-            return JsonConvert.DeserializeObject<RetriveRefundModel>(jsonContent);
+            return JsonConvert.DeserializeObject<RetrieveRefundModel>(jsonContent);
         }
 
         public static async Task<RetrieveListOfPaymentModel> RetrieveListOfPaymentRequest(RequestListOfPaymentModel requestListOfPaymentModel)

@@ -129,7 +129,7 @@ namespace Ixletra.Tests
         public void Token_refresh_and_total_of_the_day()
         {
             Configure("0");
-            RequestPaymentResponseModel payment = Run(() => ApiRequest.CreatePaymenRequest(
+            RequestPaymentResponseModel payment = Run(() => ApiRequest.CreatePaymentRequest(
                 "{\"store_id\":\"" + StoreId + "\",\"terminal_id\":\"" + TerminalId + "\",\"requested_amount\":{\"amount\":4321,\"currency\":\"EUR\"},\"transaction_type\":\"SALE\"}"));
             FormRunner form = FormRunner.Main("TBLGC");
             string sToken = form.Text("TxtToken");

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace Ixletra.Models
 {
-	public class RetriveRefundModel
+	public class RetrieveRefundModel
 	{
         [JsonProperty("id")]
         public string Id { get; set; }
