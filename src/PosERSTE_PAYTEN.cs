@@ -82,7 +82,7 @@ namespace Ixletra
             OpenSerPort();
             if (ComPort.IsOpen)
             {
-                if ((char)tprn.szText0[4] == 'R')
+                if (tprn.szText0[4] == 'R')
                 {
                     txtSifNpBlag.Text = cecr.szNpSif;
                     Text = @"KNJIŽENJE RAČUNA (ERSTE POS UREĐAJ)";
@@ -96,7 +96,7 @@ namespace Ixletra
                         ShowStatusMsg(szMsg, 1);
                     }
                 }
-                else if ((char)tprn.szText0[4] == 'S')
+                else if (tprn.szText0[4] == 'S')
                 {
                     txtSifNpBlag.Text = @"STORNO";
                     Text = @"STORNO TRANSAKCIJE (ERSTE POS UREĐAJ)";
@@ -110,14 +110,14 @@ namespace Ixletra
                         ShowStatusMsg(szMsg, 1);
                     }
                 }
-                else if ((char)tprn.szText0[4] == 'T')
+                else if (tprn.szText0[4] == 'T')
                 {
                     txtSifNpBlag.Text = @"TOTAL";
                     iModel = 70;
                     Text = @"TOTAL (ERSTE POS UREĐAJ)";
                     SendTotalRequestErste();
                 }
-                else if ((char)tprn.szText0[4] == 'E')
+                else if (tprn.szText0[4] == 'E')
                 {
                     txtSifNpBlag.Text = @"KRAJ DANA";
                     iModel = 80;
@@ -221,7 +221,7 @@ namespace Ixletra
             OpenSerPort();
             if (ComPort.IsOpen)
             {
-                if ((char)tprn.szText0[4] == 'R')
+                if (tprn.szText0[4] == 'R')
                 {
                     if (SendRacunRequestErste(out szMsg))
                     {
@@ -245,12 +245,12 @@ namespace Ixletra
                         ShowStatusMsg(szMsg, 1);
                     }
                 }
-                else if ((char)tprn.szText0[4] == 'T')
+                else if (tprn.szText0[4] == 'T')
                 {
                     iModel = 70;
                     SendTotalRequestErste();
                 }
-                else if ((char)tprn.szText0[4] == 'E')
+                else if (tprn.szText0[4] == 'E')
                 {
                     iModel = 80;
                     SendEndDayRequestErste();
@@ -468,7 +468,7 @@ namespace Ixletra
                 return false;
             }
 
-            string sMsg = sReceive.Substring(iMin + 1, iEndParseTotal - iMin - 1); ;
+            string sMsg = sReceive.Substring(iMin + 1, iEndParseTotal - iMin - 1);
 
             string[] sMsgParts = sMsg.Split(';');
             if (sMsgParts.Count() < 6)

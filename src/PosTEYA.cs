@@ -99,7 +99,7 @@ namespace Ixletra
         {
             try
             {
-                await Ixletra.OAuth.Token.RefreshToken((Teya.refreshToken));
+                await Ixletra.OAuth.Token.RefreshToken(Teya.refreshToken);
             }
             catch (Exception e)
             {
@@ -210,7 +210,7 @@ namespace Ixletra
             }
             catch (Exception ex)
             {
-                poruka = (ex.Message.ToString());
+                poruka = ex.Message.ToString();
                 utt.TrcLog("CreatePaymentRequest() ", ex.ToString());
                 return false;
             }
@@ -251,7 +251,7 @@ namespace Ixletra
                     brojPokusaja += 1;
                     if (brojPokusaja >= 3)
                     {
-                        poruka = (ex.Message.ToString());
+                        poruka = ex.Message.ToString();
                         utt.TrcLog("ERROR RetrievePayment()", ex.Message.ToString());
                         result = false;
                         break;
@@ -379,7 +379,7 @@ namespace Ixletra
         {
             if (Teya.enableRefund != "1")
             {
-                poruka = ("STORNO TRANSAKCIJE JE ISKLJUČENO U KONFIGURACIJAMA!");
+                poruka = "STORNO TRANSAKCIJE JE ISKLJUČENO U KONFIGURACIJAMA!";
                 return false;
             }
 
@@ -387,7 +387,7 @@ namespace Ixletra
             string szCtrl = string.Empty;
             if (!uttp.GetRequestStornoTeya(out sZahtjev, out szCtrl, out szTemp))
             {
-                poruka = (szTemp);
+                poruka = szTemp;
                 return false;
             }
 

@@ -67,7 +67,7 @@ namespace Ixletra
                     {   ComPort.Parity = (System.IO.Ports.Parity)Enum.Parse(typeof(System.IO.Ports.Parity), "None"); }
                     else
                     {   ComPort.Parity = (System.IO.Ports.Parity)Enum.Parse(typeof(System.IO.Ports.Parity), comm[1].Trim()); }
-                    ComPort.DataBits = (int)Convert.ToInt16(comm[2]);
+                    ComPort.DataBits = Convert.ToInt16(comm[2]);
                     if (comm[3] == "1")
                     {   ComPort.StopBits = (System.IO.Ports.StopBits)Enum.Parse(typeof(System.IO.Ports.StopBits), "One"); }
                     else

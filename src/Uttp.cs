@@ -343,25 +343,25 @@ namespace Ixletra
 				try
 				{
 					if (esc[i] == (char)203)
-						esc[i] = (char)'Č';
+						esc[i] = 'Č';
 					else if (esc[i] == (char)380)
-						esc[i] = (char)'č';
+						esc[i] = 'č';
 					else if (esc[i] == (char)176)
-						esc[i] = (char)'Ć';
+						esc[i] = 'Ć';
 					else if (esc[i] == (char)168)
-						esc[i] = (char)'ć';
+						esc[i] = 'ć';
 					else if (esc[i] == (char)212)
-						esc[i] = (char)'Đ';
+						esc[i] = 'Đ';
 					else if (esc[i] == (char)211)
-						esc[i] = (char)'đ';
+						esc[i] = 'đ';
 					else if (esc[i] == (char)341)
-						esc[i] = (char)'Š';
+						esc[i] = 'Š';
 					else if (esc[i] == (char)225)
-						esc[i] = (char)'š';
+						esc[i] = 'š';
 					else if (esc[i] == (char)262)
-						esc[i] = (char)'Ž';
+						esc[i] = 'Ž';
 					else if (esc[i] == (char)199)
-						esc[i] = (char)'ž';
+						esc[i] = 'ž';
 				}
 				catch (OverflowException)
 				{
@@ -821,13 +821,13 @@ namespace Ixletra
 			}
 			DataRow dataRow = dataTable.Rows[0];
 
-			szAll = (string)dataRow["napomena"].ToString();
+			szAll = dataRow["napomena"].ToString();
 			if (szAll.Length > 50)
 			{
 				XAns.szMerchantName  = szAll.Substring(0, 50).Trim();
 				XAns.szAppIdent      = szAll.Substring(50).Trim();
 			}
-			szAll = (string)dataRow["broj_dostavnice"].ToString().Trim();
+			szAll = dataRow["broj_dostavnice"].ToString().Trim();
 			if (szAll.Length > 15)
 			{
 				XAns.szTID     = szAll.Substring(0, 8).Trim();
@@ -1249,13 +1249,9 @@ namespace Ixletra
 			GetNumDatTime(XAns.szNumDatVrij, 1, 1, out szBrojKonta);
 
 			string sBrOdob = cecr.szEsc28 + XAns.szBrOdobr;
-			int iInnZnt = cecr.iIznos;
-
-            iInnZnt = cecr.iIznos;
-
             string sDoplataConst = "+2" + cecr.szEsc28 + "191";
             string sIznos = string.Format("{0}{1,1}{2}{3,1}{4,1}{5}",
-                szBrojKonta, cecr.szEsc28, iInnZnt.ToString(), cecr.szEsc28, cecr.szEsc28, sDoplataConst);
+                szBrojKonta, cecr.szEsc28, cecr.iIznos.ToString(), cecr.szEsc28, cecr.szEsc28, sDoplataConst);
 
             cecr.szTransType = "10";
             int iNxtSeq = SetSeqNumbAddOne(cecr.iSequentNum, false, out sMsg);
@@ -1685,9 +1681,6 @@ namespace Ixletra
 			}
 
    			RequestPaymentModel requestPaymentModel = new RequestPaymentModel();
-			int iT = 0;
-
-			iT = cecr.iIznos;
 			cecr.szTransType = "1";
 			Teya.uUid = Guid.NewGuid().ToString();
 
@@ -1695,7 +1688,7 @@ namespace Ixletra
 			requestPaymentModel.TerminalId = Teya.terminalId;
 
 			requestPaymentModel.RequestedAmount = new RequestedAmountModel();
-			requestPaymentModel.RequestedAmount.Amount = iT;
+			requestPaymentModel.RequestedAmount.Amount = cecr.iIznos;
             if (iNapojnica > 0)
 			{
 				requestPaymentModel.RequestedAmount.Tip = iNapojnica;
@@ -2045,13 +2038,13 @@ namespace Ixletra
 			}
 			DataRow dataRow = dataTable.Rows[0];
 
-			szAll = (string)dataRow["napomena"].ToString();
+			szAll = dataRow["napomena"].ToString();
 			if (szAll.Length > 50)
 			{
 				XAns.szMerchantName = szAll.Substring(0, 50).Trim();
 				XAns.szAppIdent = szAll.Substring(50).Trim();
 			}
-			szAll = (string)dataRow["broj_dostavnice"].ToString().Trim();
+			szAll = dataRow["broj_dostavnice"].ToString().Trim();
 			if (szAll.Length > 15)
 			{
 				XAns.szTID = szAll.Substring(0, 8).Trim();

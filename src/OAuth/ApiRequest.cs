@@ -41,7 +41,7 @@ namespace Ixletra.OAuth
         {
             var httpClient = new HttpClient();
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/stores/{0}/terminals", storeId);
+            oauthValues.url = string.Format("{0}/poslink/v1/stores/{1}/terminals", Teya.apiUrl, storeId);
 
             httpClient.DefaultRequestHeaders.Clear();
             httpClient.DefaultRequestHeaders.Add("cache-control", "no-cache");
@@ -64,7 +64,7 @@ namespace Ixletra.OAuth
         public static async Task<RequestPaymentResponseModel> CreatePaymentRequest(string jsonRequest)
         {
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/payment-requests");
+            oauthValues.url = Teya.apiUrl + "/poslink/v1/payment-requests";
             oauthValues.content_type = "application/json";
 
             var httpClient = CreateHttpClient(oauthValues);
@@ -109,7 +109,7 @@ namespace Ixletra.OAuth
         public static async Task<RetrievePaymentModel> RetrievePayment(string paymentRequestId)
         {
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/payment-requests/{0}", paymentRequestId);
+            oauthValues.url = string.Format("{0}/poslink/v1/payment-requests/{1}", Teya.apiUrl, paymentRequestId);
             oauthValues.content_type = "application/json";
 
             var httpClient = CreateHttpClient(oauthValues);
@@ -145,7 +145,7 @@ namespace Ixletra.OAuth
         public static async Task<CancelPaymentModel> CancelPaymentRequest(string paymentRequestId)
         {
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v2/payment-requests/{0}", paymentRequestId);
+            oauthValues.url = string.Format("{0}/poslink/v2/payment-requests/{1}", Teya.apiUrl, paymentRequestId);
             oauthValues.content_type = "application/json";
 
             var cancelPayment = new CancelPaymentModel();
@@ -185,7 +185,7 @@ namespace Ixletra.OAuth
         public static async Task<RetrieveRefundModel> MakeRefund(string jsonRequest)
         {
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/refunds");
+            oauthValues.url = Teya.apiUrl + "/poslink/v1/refunds";
             oauthValues.content_type = "application/json";
 
             var httpClient = CreateHttpClient(oauthValues);
@@ -240,7 +240,7 @@ namespace Ixletra.OAuth
             queryString.Add("store_id", requestListOfPaymentModel.StoreId);
 
             var oauthValues = new OAuthValues();
-            oauthValues.url = string.Format(Teya.apiUrl + "/poslink/v1/payment-requests?{0}", queryString.ToString());
+            oauthValues.url = string.Format("{0}/poslink/v1/payment-requests?{1}", Teya.apiUrl, queryString.ToString());
             oauthValues.content_type = "application/json";
 
             var httpClient = CreateHttpClient(oauthValues);
